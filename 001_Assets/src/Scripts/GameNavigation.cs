@@ -42,7 +42,7 @@ namespace MissionMoon
         public static void Play(LevelData data, LevelCatalog catalog = null)
         {
             if (!data || IsLoading) return;
-            var errors = data.ValidateData(requireCover: true);
+            var errors = data.ValidateData(requirePlayable: true);
             if (errors.Count > 0)
                 throw new InvalidOperationException(string.Join("\n", errors));
             CurrentCatalog = catalog;

@@ -312,7 +312,7 @@ namespace MissionMoon
             walletRunToken = Guid.NewGuid().ToString("N");
             NavigationError = "";
             PrepareAttempt();
-            hero.Respawn(checkpoint: false);
+            hero.Respawn(useCheckpoint: false);
             protection = 0f;
             exitMessageCooldown = 0f;
             manualPause = false;
@@ -416,7 +416,7 @@ namespace MissionMoon
             if (!Damage()) return;
             if (State.Phase != RunPhase.Failed)
             {
-                hero.Respawn(checkpoint: true);
+                hero.Respawn(useCheckpoint: true);
                 hero.PlayDamageFeedback();
                 protection = level.rules.damageProtection;
             }

@@ -101,7 +101,7 @@ namespace MissionMoon
 
             Bind(journey, () => { if (homeView != null) selectedWorld = WorldMapProgress.LastWorld(content); ShowWorld(); }, "В путь", true);
             Bind(back, ShowHome, "Назад к главному меню");
-            Bind(introButton, () => { if (dialogue != null) dialogue.Open(content); }, "Посмотреть вступление", true);
+            Bind(introButton, () => { if (dialogue != null) dialogue.Open(content, null); }, "Посмотреть вступление", true);
             Bind(settingsButton, OpenSettings, "Настройки", true);
             Bind(worldSettingsButton, OpenSettings, "Настройки на карте миров");
             Bind(settingsClose, () => { if (settings != null) settings.SetActive(false); }, "Закрыть настройки");

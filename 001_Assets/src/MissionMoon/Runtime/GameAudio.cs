@@ -253,9 +253,9 @@ namespace MissionMoon
         {
             switch (index)
             {
-                case 1: Theme(MusicTheme.MoonWorld); break;
-                case 2: Theme(MusicTheme.ForgeWorld); break;
-                default: Theme(MusicTheme.Dating); break;
+                case 1: Theme(MusicTheme.RainbowBay); break;
+                case 2: Theme(MusicTheme.WinterLake); break;
+                default: Theme(MusicTheme.DreamSea); break;
             }
         }
 

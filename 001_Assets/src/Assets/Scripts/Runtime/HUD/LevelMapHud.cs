@@ -143,7 +143,7 @@ namespace MissionMoon
                 if (tile) rounds.Add(new RoundedCell(c, tile.corner));
             }
             builtStyle = settings.wallStyle;
-            Geometry = new MazeMapGeometry(new SolidGrid(cells, rounds: rounds), builtStyle == MapWallStyle.Schematic);
+            Geometry = new MazeMapGeometry(new SolidGrid(cells, corners: rounds), builtStyle == MapWallStyle.Schematic);
             GeometryBuilds++; geometryDirty = false;
             drawnMin = Geometry.Min; drawnMax = Geometry.Max;
             if (Geometry.Lines.Count > 0)

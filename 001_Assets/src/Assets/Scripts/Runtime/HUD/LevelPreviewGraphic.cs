@@ -31,7 +31,7 @@ namespace MissionMoon
                             cells.Add(c);
                             if (entry.tile is RoundedGroundTile rounded) rounds.Add(new RoundedCell(c, rounded.corner));
                         }
-                geometry = new MazeMapGeometry(new SolidGrid(cells, rounds: rounds), true);
+                geometry = new MazeMapGeometry(new SolidGrid(cells, corners: rounds), true);
             }
             SetVerticesDirty();
         }
@@ -41,7 +41,7 @@ namespace MissionMoon
             if (geometry == null || !level) return;
             var r = rectTransform.rect;
             var f = new MapProjection((geometry.Min + geometry.Max) * .5f, MapProjection.Fit(geometry.Max - geometry.Min,
-                r.width - 32, r.height - 32), 0);
+                r.width - 32, r.height - 32, 0), 0);
             float grid = canvas ? Mathf.Max(.001f, canvas.scaleFactor) : 1;
             float w = Mathf.Max(2, Mathf.Round(lineWidth * grid * .5f) * 2) / grid;
             foreach (var s in geometry.Lines)

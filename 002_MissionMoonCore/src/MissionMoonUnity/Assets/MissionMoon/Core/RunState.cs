@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MissionMoon.Core {
    /// <summary>States one playthrough goes through.</summary>
-   public enum RunPhase { Ready, Playing, Defeated, Won }
+   public enum RunPhase { Ready, Playing, Defeated, Won, Running = Playing, Victory = Won, Failed = Defeated, Defeat = Defeated }
 
    /// <summary>
    /// The whole state of one playthrough, and the only place that defines what the player may do. The running
