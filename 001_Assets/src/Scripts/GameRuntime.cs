@@ -475,7 +475,7 @@ namespace MissionMoon
         public UnityEngine.UI.Text languageValue;
         public GameSession session;
 
-        private bool bound;
+        private bool bound; private int shownFrame = -1;
 
         private void OnEnable()
         {
@@ -493,7 +493,7 @@ namespace MissionMoon
         private void Update()
         {
             if (modal && modal.activeSelf &&
-                Keyboard.current != null && Keyboard.current.escapeKey.wasPressedThisFrame)
+                Keyboard.current != null && Keyboard.current.escapeKey.wasPressedThisFrame && Time.frameCount != shownFrame)
                 Hide();
         }
 
@@ -528,7 +528,7 @@ namespace MissionMoon
                 session.CancelMenu();
                 session.SetSettingsOpen(true);
             }
-            modal.SetActive(true);
+            modal.SetActive(true); shownFrame = Time.frameCount;
             Refresh();
         }
         public void Hide()

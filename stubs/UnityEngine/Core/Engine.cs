@@ -70,8 +70,11 @@ namespace UnityEngine {
       static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
       internal static void Reset() {
-         all.Clear(); behaviours.Clear(); sorted = null; destroyQueue.Clear(); coroutines.Clear(); scenePaths.Clear();
-         ActiveScene = 0; pendingScene = null; deferDepth = 0;
+         foreach (GameObject g in all.Where(g => g && g.Live && g.transform.parent == null).ToList()) DestroyNow(g);
+         all.RemoveAll(g => g.destroyed); behaviours.Clear(); sorted = null; destroyQueue.Clear(); coroutines.Clear(); scenePaths.Clear();
+         pendingScene = null; deferDepth = 0;
+         ActiveScene = ++sceneCounter;
+         scenePaths[ActiveScene] = "";
          Time.Reset();
       }
 
@@ -253,6 +256,7 @@ namespace UnityEngine {
             if (c.frame == Time.frameCount || !coroutines.Contains(c)) continue;
             if (!c.owner || !c.owner.gameObject.activeInHierarchy || !Step(c)) coroutines.Remove(c);
          }
+         foreach (Animator a in Object.FindObjectsByType<Animator>(FindObjectsInactive.Exclude)) a.Update(Time.deltaTime);
          ForRunning("LateUpdate", b => b.started);
          UI.Graphic.RebuildAllDirty();
          foreach (Object o in destroyQueue.ToList()) DestroyNow(o);

@@ -10,7 +10,11 @@ namespace UnityEngine {
       string objectName;
       internal bool destroyed;
 
-      public string name { get => objectName; set => objectName = value; }
+      /// <summary>A component's name is its GameObject's name, as in Unity.</summary>
+      public string name {
+         get => this is Component c && c.owner != null ? c.owner.name : objectName;
+         set { if (this is Component c && c.owner != null) c.owner.name = value; else objectName = value; }
+      }
 
       public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
       public static bool operator ==(Object a, Object b) {
@@ -114,7 +118,6 @@ namespace UnityEngine {
             return transformComponent;
          }
          var c = (Component)Activator.CreateInstance(type, true);
-         c.name = name;
          Attach(c);
          Engine.Added(c);
          return c;
@@ -125,7 +128,6 @@ namespace UnityEngine {
          rect.CopyFrom(old);
          components[components.IndexOf(old)] = rect;
          rect.owner = this;
-         rect.name = name;
          transformComponent = rect;
          old.destroyed = true;
       }

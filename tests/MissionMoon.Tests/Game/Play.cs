@@ -17,7 +17,7 @@ namespace MissionMoon.Tests.Game {
       }
 
       /// <summary>Runs the commands in turn and returns the last one's output.</summary>
-      public static string Do(params string[] commands) => commands.Select(Terminal.Execute).LastOrDefault();
+      public static string Do(params string[] commands) => commands.Select(Terminal.Execute).ToList().LastOrDefault();
 
       public static string Screen() => Terminal.Execute("screen");
 

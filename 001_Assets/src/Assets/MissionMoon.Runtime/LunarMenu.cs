@@ -123,6 +123,15 @@ namespace MissionMoon
             Bind(levelClose, () => SetLevelPanel(false), "Закрыть карточку уровня");
             Bind(previousLevels, () => { if (path != null) path.MoveBy(600f); }, "Предыдущие уровни");
             Bind(nextLevels, () => { if (path != null) path.MoveBy(-600f); }, "Следующие уровни");
+            Bind(journal, ShowNotes, "Записи");
+            for (int i = 0; i < noteButtons.Length; i++)
+            {
+                int index = i;
+                Bind(noteButtons[i], () => OpenNote(content.notes[index]), "Запись " + index);
+            }
+            Bind(readerAction, () => { LunarProgress.Buy(currentNote); OpenNote(currentNote); }, "Открыть запись");
+            Bind(readerClose, () => { if (reader != null) reader.SetActive(false); }, "Закрыть запись");
+            Bind(notesBack, ShowHome, "Назад из записей");
             if (worldTransition != null) { worldTransition.alpha = 0f; worldTransition.blocksRaycasts = false; }
             if (path != null) path.backgroundClicked.AddListener(() => CloseLevelPanel());
             if (requestedWorld != null) ShowWorld();
@@ -376,7 +385,7 @@ namespace MissionMoon
             noteText.rectTransform.sizeDelta = new Vector2(1020, h); ((RectTransform)noteText.transform.parent).sizeDelta = new Vector2(-20, h);
             readerAction.gameObject.SetActive(!owned);
             readerAction.interactable = PlayerProfileStore.Read().crystals >= n.price;
-            readerAction.GetComponentInChildren<Text>().text = readerAction.interactable ? "Открыть за " + n.price : "Не хватает кристаллов";
+            readerAction.GetComponentInChildren<Text>(true).text = readerAction.interactable ? "Открыть за " + n.price : "Не хватает кристаллов";
         }
     }
 }
