@@ -162,7 +162,7 @@ namespace MissionMoon.Player {
          collider.size = new Vector2(1f, 1.6f);
          collider.offset = new Vector2(0f, .3f);
          go.AddComponent<SpriteRenderer>().sprite = Blank("portal_frame", 120, 180);
-         var energy = Child(go, "Energy").AddComponent<SpriteRenderer>();
+         var energy = Build.Node("Energy", go.transform).AddComponent<SpriteRenderer>();
          energy.sprite = Blank("portal_energy", 100, 150);
          energy.enabled = false;
          go.AddComponent<LevelExit>();
@@ -176,7 +176,7 @@ namespace MissionMoon.Player {
          collider.isTrigger = true;
          collider.size = new Vector2(.8f, .8f);
          go.AddComponent<SpriteRenderer>().sprite = Blank("hazard_power_box", 80, 80);
-         var spark = Child(go, "Spark").AddComponent<SpriteRenderer>();
+         var spark = Build.Node("Spark", go.transform).AddComponent<SpriteRenderer>();
          spark.sprite = Blank("hazard_spark", 32, 32);
          go.AddComponent<Hazard>();
          var template = go.AddComponent<MoonHazardTemplate>();
@@ -189,10 +189,10 @@ namespace MissionMoon.Player {
          var root = new GameObject("RabbitSpeechCanvas");
          root.AddComponent<RectTransform>().sizeDelta = new Vector2(Host.ScreenWidth, Host.ScreenHeight);
          root.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
-         var bubble = Child(root, "RabbitSpeechBubble");
+         var bubble = Build.Node("RabbitSpeechBubble", root.transform);
          bubble.AddComponent<RectTransform>().sizeDelta = new Vector2(320, 90);
          bubble.AddComponent<Image>().sprite = Blank("speech_bubble", 96, 96);
-         var label = Child(bubble, "Text");
+         var label = Build.Node("Text", bubble.transform);
          label.AddComponent<RectTransform>();
          var text = label.AddComponent<Text>();
          text.font = font;
@@ -202,12 +202,6 @@ namespace MissionMoon.Player {
          return root;
       });
 
-      static GameObject Child(GameObject parent, string name) {
-         var child = new GameObject(name);
-         child.transform.SetParent(parent.transform, false);
-         return child;
-      }
-
       // ---- placeholder art ----
 
       static T Make<T>(string name) where T : ScriptableObject {
@@ -216,9 +210,8 @@ namespace MissionMoon.Player {
          return asset;
       }
 
-      static Sprite Blank(string name) => Blank(name, 64, 64);
-
-      static Sprite Blank(string name, int width, int height) {
+      /// <summary>A named blank placeholder sprite (the scene builders use it too).</summary>
+      public static Sprite Blank(string name, int width = 64, int height = 64) {
          var sprite = Sprite.Create(new Texture2D(width, height) { name = name }, new Rect(0, 0, width, height), new Vector2(.5f, .5f), 100);
          sprite.name = name;
          return sprite;

@@ -44,7 +44,7 @@ namespace MissionMoon.Player {
          var hero = Make.Add<LunarRabbitMotor>("Rabbit");
          var visual = Make.Node("Visual", hero.transform);
          var body = Make.Add<SpriteRenderer>("Body", visual.transform);
-         body.sprite = content ? content.rabbit : Blank("rabbit");
+         body.sprite = content ? content.rabbit : Content.Blank("rabbit");
          var animator = visual.AddComponent<Animator>();
          animator.runtimeAnimatorController = new RuntimeAnimatorController(
             new[] { "Speed", "RunTempo", "Grounded", "VerticalSpeed", "HorizontalFlight", "Jump", "Respawn" },
@@ -87,7 +87,7 @@ namespace MissionMoon.Player {
          // top bar: hearts, crystals, parts, timer and the buttons
          var bar = Place(Make.Rect("TopBar", root, 1880, 110), new Vector2(.5f, 1), new Vector2(0, -65));
          hud.hearts = Place(Make.Label("Hearts", bar, "♥♥♥", 150, 60), new Vector2(0, .5f), new Vector2(90, 0));
-         Sprite heartFull = Blank("heart_full"), heartEmpty = Blank("heart_empty");
+         Sprite heartFull = Content.Blank("heart_full"), heartEmpty = Content.Blank("heart_empty");
          hud.heartFull = heartFull;
          hud.heartEmpty = heartEmpty;
          hud.heartIcons = new Image[3];
@@ -173,12 +173,12 @@ namespace MissionMoon.Player {
 
       static MapMarkerGraphic Markers(Transform parent, int slots) {
          var markers = Make.Rect("Markers", parent).gameObject.AddComponent<MapMarkerGraphic>();
-         markers.hero = Blank("map_hero");
-         markers.portal = Blank("map_portal");
-         markers.crystal = Blank("map_crystal");
-         markers.part = Blank("map_part");
-         markers.danger = Blank("map_danger");
-         markers.entrance = Blank("map_entrance");
+         markers.hero = Content.Blank("map_hero");
+         markers.portal = Content.Blank("map_portal");
+         markers.crystal = Content.Blank("map_crystal");
+         markers.part = Content.Blank("map_part");
+         markers.danger = Content.Blank("map_danger");
+         markers.entrance = Content.Blank("map_entrance");
          markers.slots = new Image[slots];
          for (int i = 0; i < slots; i++) {
             markers.slots[i] = Make.Image("Mark" + (i + 1), markers.transform, 12, 12);
@@ -265,12 +265,6 @@ namespace MissionMoon.Player {
          rect.anchorMin = rect.anchorMax = rect.pivot = anchor;
          rect.anchoredPosition = position;
          return component;
-      }
-
-      static Sprite Blank(string name) {
-         var sprite = Sprite.Create(new Texture2D(64, 64) { name = name }, new Rect(0, 0, 64, 64), new Vector2(.5f, .5f), 100);
-         sprite.name = name;
-         return sprite;
       }
    }
 }

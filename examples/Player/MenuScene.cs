@@ -38,8 +38,8 @@ namespace MissionMoon.Player {
          var settings = ScriptableObject.CreateInstance<LunarSkySettings>();
          settings.name = "MenuSky";
          settings.sky = content.background;
-         settings.star = Blank("sky_star", 32, 32);
-         settings.point = Blank("sky_point", 8, 8);
+         settings.star = Content.Blank("sky_star", 32, 32);
+         settings.point = Content.Blank("sky_point", 8, 8);
          settings.positions = Enumerable.Range(0, 30).Select(i => new Vector2(Mathf.Sin(i * 2.4f), Mathf.Cos(i * 1.7f))).ToArray();
          var view = sky.gameObject.AddComponent<MenuSkyView>();
          view.settings = settings;
@@ -241,8 +241,8 @@ namespace MissionMoon.Player {
          var visual = button.gameObject.AddComponent<MoonToggleVisual>();
          visual.music = music;
          string kind = music ? "music" : "sound";
-         visual.onSprite = Blank("toggle_" + kind + "_on", 96, 96);
-         visual.offSprite = Blank("toggle_" + kind + "_off", 96, 96);
+         visual.onSprite = Content.Blank("toggle_" + kind + "_on", 96, 96);
+         visual.offSprite = Content.Blank("toggle_" + kind + "_off", 96, 96);
          return button.GetComponentInChildren<Text>();
       }
 
@@ -285,12 +285,6 @@ namespace MissionMoon.Player {
          rect.sizeDelta = new Vector2(width, 0);
          rect.anchoredPosition = Vector2.zero;
          return rect;
-      }
-
-      static Sprite Blank(string name, int width, int height) {
-         var sprite = Sprite.Create(new Texture2D(width, height) { name = name }, new Rect(0, 0, width, height), new Vector2(.5f, .5f), 100);
-         sprite.name = name;
-         return sprite;
       }
    }
 }

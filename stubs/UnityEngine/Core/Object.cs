@@ -54,7 +54,7 @@ namespace UnityEngine {
             if (findObjectsInactive != FindObjectsInactive.Include && !go.activeInHierarchy) continue;
             if (go is T self) result.Add(self);
             foreach (Component c in go.components)
-               if (c is T t && (findObjectsInactive == FindObjectsInactive.Include || !(c is Behaviour b) || b.enabled)) result.Add(t);
+               if (c is T t && !c.destroyed) result.Add(t);
          }
          return result.ToArray();
       }
