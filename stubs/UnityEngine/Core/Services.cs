@@ -88,7 +88,7 @@ namespace UnityEngine {
          var result = new List<FieldInfo>();
          for (Type t = type; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-               if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))) result.Add(f);
+               if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))) result.Add(f);
          return result;
       }
 

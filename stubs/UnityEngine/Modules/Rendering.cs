@@ -17,8 +17,6 @@ namespace UnityEngine {
       public bool flipY { get; set; }
    }
 
-   public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-
    public sealed class Sprite : Object {
       Sprite() { }
       public Texture2D texture { get; private set; }
@@ -27,11 +25,9 @@ namespace UnityEngine {
       public float pixelsPerUnit { get; private set; } = 100f;
       public Bounds bounds => new Bounds { size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f) };
 
-      public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-         Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, new Vector4(0f, 0f, 0f, 0f));
-      public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) {
+      public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) {
          if (!texture) throw new ArgumentNullException(nameof(texture));
-         return new Sprite { texture = texture, rect = rect, border = border, pixelsPerUnit = pixelsPerUnit > 0f ? pixelsPerUnit : 100f, name = "" };
+         return new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit > 0f ? pixelsPerUnit : 100f, name = "" };
       }
    }
 
@@ -57,9 +53,7 @@ namespace UnityEngine {
       readonly List<Vector2> uv0 = new List<Vector2>();
       readonly List<int> tris = new List<int>();
       public Mesh() { }
-      public Vector3[] vertices => verts.ToArray();
-      public int[] triangles => tris.ToArray();
-      public Bounds bounds { get; private set; }
+      Bounds bounds;
       public void SetVertices(List<Vector3> inVertices) { verts.Clear(); verts.AddRange(inVertices); }
       public void SetColors(List<Color> inColors) { vertColors.Clear(); vertColors.AddRange(inColors); }
       public void SetUVs(int channel, List<Vector2> uvs) { if (channel != 0) return; uv0.Clear(); uv0.AddRange(uvs); }
@@ -202,9 +196,6 @@ namespace UnityEngine {
       public void SetBool(int id, bool value) => bools[id] = value;
       public void SetTrigger(int id) => triggers[id] = true;
       public void ResetTrigger(int id) => triggers[id] = false;
-      public float GetFloat(int id) => floats.TryGetValue(id, out float v) ? v : 0f;
-      public bool GetBool(int id) => bools.TryGetValue(id, out bool v) && v;
-      public bool GetTrigger(int id) => triggers.TryGetValue(id, out bool v) && v;
 
       public bool HasState(int layerIndex, int stateID) => layerIndex == 0 && controller && controller.FindState(stateID) != null;
 

@@ -92,8 +92,6 @@ namespace UnityEngine.Tilemaps {
       public TileBase GetTile(Vector3Int position) => tiles.TryGetValue(position, out TileBase t) && t ? t : null;
       public T GetTile<T>(Vector3Int position) where T : TileBase => GetTile(position) as T;
       public bool HasTile(Vector3Int position) => GetTile(position) != null;
-      public Sprite GetSprite(Vector3Int position) => data.TryGetValue(position, out TileData d) ? d.sprite : null;
-      public Color GetColor(Vector3Int position) => data.TryGetValue(position, out TileData d) ? d.color : Color.white;
 
       public void SetTiles(Vector3Int[] positionArray, TileBase[] tileArray) {
          if (positionArray == null || tileArray == null) throw new ArgumentNullException(positionArray == null ? nameof(positionArray) : nameof(tileArray));

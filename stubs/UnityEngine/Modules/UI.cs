@@ -45,8 +45,7 @@ namespace UnityEngine.EventSystems {
    public class EventSystem : UIBehaviour {
       public static EventSystem current { get; set; }
       public int pixelDragThreshold { get; set; } = 10;
-      public GameObject currentSelectedGameObject { get; private set; }
-      public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+      public void SetSelectedGameObject(GameObject selected) { }
       protected override void OnEnable() { base.OnEnable(); if (current == null) current = this; }
       protected override void OnDisable() { if (ReferenceEquals(current, this)) current = null; base.OnDisable(); }
    }
