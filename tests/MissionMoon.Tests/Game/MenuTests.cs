@@ -159,11 +159,11 @@ namespace MissionMoon.Tests.Game {
          Shows(Play.Do("click Note2", "screen"), "ReaderAction/Label: Не хватает кристаллов", "[ReaderAction] (недоступна)");
          Assert.DoesNotContain("[ReaderClose]", Play.Do("click ReaderAction", "click ReaderClose", "screen"));
          Assert.Equal(15, PlayerProfileStore.Read().crystals);
-         Shows(Play.Do("click Note1", "click ReaderAction", "screen"), "Reader/Body/Text: Луну покрывает реголит");
+         Shows(Play.Do("click Note1", "click ReaderAction", "screen"), "Reader/Body/Text: Луну покрывает реголит", "Note1/Label: Лунный реголит / Читать", "Открыто 1 из 2");
          Assert.DoesNotContain("[ReaderAction]", Play.Screen());
          Assert.Equal(3, PlayerProfileStore.Read().crystals);
          Shows(Play.Do("click NotesBack", "screen"), "Wallet: Кристаллы: 3");
-         Shows(Play.Do("click Journal", "click Note1", "screen"), "Note1/Label: Лунный реголит / Читать", "Открыто 1 из 2", "Text: Луну покрывает реголит");
+         Shows(Play.Do("click Journal", "click Note1", "screen"), "Text: Луну покрывает реголит");
       }
 
       [Fact]

@@ -129,7 +129,7 @@ namespace MissionMoon
                 int index = i;
                 Bind(noteButtons[i], () => OpenNote(content.notes[index]), "Запись " + index);
             }
-            Bind(readerAction, () => { LunarProgress.Buy(currentNote); OpenNote(currentNote); }, "Открыть запись");
+            Bind(readerAction, () => { if (LunarProgress.Buy(currentNote)) ShowNotes(); OpenNote(currentNote); }, "Открыть запись");
             Bind(readerClose, () => { if (reader != null) reader.SetActive(false); }, "Закрыть запись");
             Bind(notesBack, ShowHome, "Назад из записей");
             if (worldTransition != null) { worldTransition.alpha = 0f; worldTransition.blocksRaycasts = false; }
