@@ -13,8 +13,6 @@ namespace UnityEngine {
       public const int ScreenWidth = 1920, ScreenHeight = 1080;
       /// <summary>Names of the audio clips cued with PlayOneShot since the host last cleared the list.</summary>
       public static readonly List<string> Cues = new List<string>();
-      /// <summary>Errors, warnings and exceptions that Debug logged.</summary>
-      public static readonly List<string> Log = new List<string>();
       /// <summary>File that PlayerPrefs.Save writes and Start reads; null keeps them in memory only.</summary>
       public static string PrefsFile;
       public static bool MobilePlatform;
@@ -40,7 +38,7 @@ namespace UnityEngine {
       public static void Start(string firstScene, params Assembly[] scripts) {
          Engine.Reset();
          PlayerPrefs.Load();
-         Cues.Clear(); Log.Clear(); QuitRequested = false;
+         Cues.Clear(); QuitRequested = false;
          var methods = scripts.SelectMany(a => a.GetTypes()).SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>())).Where(p => p.a != null).ToList();
          foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.BeforeSceneLoad })

@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement {
    public struct Scene {
       internal readonly int handle;
       internal Scene(int handle) { this.handle = handle; }
-      public string path => Engine.scenePaths.TryGetValue(handle, out string p) ? p : null;
       public GameObject[] GetRootGameObjects() {
          int h = handle;
          return Engine.SceneObjects().Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray();

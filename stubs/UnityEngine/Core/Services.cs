@@ -28,11 +28,7 @@ namespace UnityEngine {
    }
 
    public static class Debug {
-      static void Write(string kind, object message) {
-         string line = kind + ": " + message;
-         Host.Log.Add(line);
-         Console.Error.WriteLine(line);
-      }
+      static void Write(string kind, object message) => Console.Error.WriteLine(kind + ": " + message);
       public static void LogError(object message) => Write("Error", message);
       public static void LogError(object message, Object context) => Write("Error", message);
       public static void LogWarning(object message) => Write("Warning", message);
