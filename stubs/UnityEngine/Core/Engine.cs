@@ -141,19 +141,22 @@ namespace UnityEngine {
       }
 
       internal static void Deactivating(GameObject go) {
-         if (go.deferred || !go.Live || !go.activeInHierarchy) return;
-         foreach (GameObject g in Subtree(go, true).ToList())
-            foreach (Component c in g.components.ToArray())
-               if (c is MonoBehaviour b && b.awoken && b.enabled && !b.destroyed) { Send(b, "OnDisable"); StopCoroutines(b); }
+         if (go.activeInHierarchy) Disable(go);
       }
 
       internal static void ParentChanged(GameObject go, bool wasActive) {
          bool now = go.activeInHierarchy;
          if (wasActive == now) return;
          if (now) Activated(go);
-         else foreach (GameObject g in Subtree(go, true).ToList())
+         else Disable(go);
+      }
+
+      /// <summary>OnDisable (and the end of their coroutines) for the running behaviours under <paramref name="go"/>.</summary>
+      static void Disable(GameObject go) {
+         if (go.deferred || !go.Live) return;
+         foreach (GameObject g in Subtree(go, true).ToList())
             foreach (Component c in g.components.ToArray())
-               if (c is MonoBehaviour b && b.awoken && b.enabled) { Send(b, "OnDisable"); StopCoroutines(b); }
+               if (c is MonoBehaviour b && b.awoken && b.enabled && !b.destroyed) { Send(b, "OnDisable"); StopCoroutines(b); }
       }
 
       static void StopCoroutines(MonoBehaviour b) => coroutines.RemoveAll(c => c.owner == b);
