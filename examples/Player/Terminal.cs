@@ -39,11 +39,11 @@ namespace MissionMoon.Player {
       static string Screen() {
          var text = new StringBuilder();
          text.AppendLine("Сцена: " + Host.ScenePath);
-         foreach (Text label in UnityEngine.Object.FindObjectsByType<Text>(FindObjectsInactive.Exclude))
+         foreach (Text label in UnityEngine.Object.FindObjectsByType<Text>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             if (!string.IsNullOrWhiteSpace(label.text)) text.AppendLine("  " + Path(label.transform) + ": " + label.text.Replace("\n", " / "));
-         foreach (Button button in UnityEngine.Object.FindObjectsByType<Button>(FindObjectsInactive.Exclude))
+         foreach (Button button in UnityEngine.Object.FindObjectsByType<Button>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             text.AppendLine("  [" + button.gameObject.name + "]" + (button.interactable ? "" : " (недоступна)"));
-         foreach (AudioSource source in UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsInactive.Exclude))
+         foreach (AudioSource source in UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             if (source.loop && source.isPlaying && source.clip)
                text.AppendLine("  Музыка: " + source.clip.name + (source.mute ? " (без звука)" : ""));
          if (Host.Cues.Count > 0) text.AppendLine("  Звуки: " + string.Join(", ", Host.Cues));
@@ -52,7 +52,7 @@ namespace MissionMoon.Player {
       }
 
       static string Click(string name) {
-         Button target = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsInactive.Exclude)
+         Button target = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
             .FirstOrDefault(b => b.gameObject.name == name || Path(b.transform).EndsWith("/" + name, StringComparison.Ordinal));
          if (!target) return "Нет активной кнопки «" + name + "».";
          if (!target.interactable) return "Кнопка «" + name + "» недоступна.";

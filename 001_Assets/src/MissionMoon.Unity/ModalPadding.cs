@@ -43,6 +43,7 @@ namespace MissionMoon
         [SerializeField, HideInInspector] Vector2 originalSize;
         [SerializeField, HideInInspector] Vector2 originalPosition;
         [SerializeField, HideInInspector] bool captured;
+        [SerializeField, HideInInspector] bool padded;
         Vector2 applied = new Vector2(float.NaN, float.NaN);
         ModalPaddingValues profile;
         [HideInInspector] public bool externalLayout;
@@ -98,6 +99,7 @@ namespace MissionMoon
                 if (rect) attachments[i] = new Item { rect = rect, position = rect.anchoredPosition, size = rect.sizeDelta };
             }
             captured = true;
+            padded = false;
         }
 
         public void RebaseLayout()
@@ -123,11 +125,12 @@ namespace MissionMoon
                 if (item.rect) { item.rect.anchoredPosition = item.position; item.rect.sizeDelta = item.size; }
             foreach (Item attached in attachments)
                 if (attached.rect) attached.rect.anchoredPosition = attached.position;
+            padded = false;
         }
 
         public void Configure(ModalPaddingValues values)
         {
-            CaptureLayout();
+            if (!padded) CaptureLayout();
             profile = values;
             Apply();
         }
@@ -165,6 +168,7 @@ namespace MissionMoon
                 attached.rect.anchoredPosition = attached.position + new Vector2(0f, offset.y * 0.5f);
             }
             applied = new Vector2(Horizontal, Vertical);
+            padded = true;
         }
     }
 }

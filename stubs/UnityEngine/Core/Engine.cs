@@ -257,7 +257,7 @@ namespace UnityEngine {
             if (c.frame == Time.frameCount || !coroutines.Contains(c)) continue;
             if (!c.owner || !c.owner.gameObject.activeInHierarchy || !Step(c)) coroutines.Remove(c);
          }
-         foreach (Animator a in Object.FindObjectsByType<Animator>(FindObjectsInactive.Exclude)) a.Update(Time.deltaTime);
+         foreach (Animator a in Object.FindObjectsByType<Animator>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)) a.Update(Time.deltaTime);
          ForRunning("LateUpdate", b => b.started);
          UI.Graphic.RebuildAllDirty();
          foreach (Object o in destroyQueue.ToList()) DestroyNow(o);

@@ -44,11 +44,11 @@ namespace UnityEngine {
       }
 
       public static T FindAnyObjectByType<T>() where T : Object {
-         T[] all = FindObjectsByType<T>(FindObjectsInactive.Exclude);
+         T[] all = FindObjectsByType<T>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
          return all.Length > 0 ? all[0] : null;
       }
-      public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude);
-      public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object {
+      public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
+      public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object {
          var result = new List<T>();
          foreach (GameObject go in Engine.SceneObjects()) {
             if (findObjectsInactive != FindObjectsInactive.Include && !go.activeInHierarchy) continue;

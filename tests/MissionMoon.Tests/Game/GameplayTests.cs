@@ -207,6 +207,13 @@ namespace MissionMoon.Tests.Game {
          string screen = Play.Do("click Pause", "screen");
          Assert.Contains("Title: Пауза", screen);
          Assert.Contains("Primary/Label: Продолжить", screen);
+         // A padding configured again on the padded card keeps the card's size.
+         var card = Play.Find<RectTransform>("ModalCard");
+         var wider = new ModalPaddingValues { horizontal = 60 };
+         card.GetComponent<ModalPadding>().Configure(wider);
+         Assert.Equal(new Vector2(708, 330), card.sizeDelta);
+         card.GetComponent<ModalPadding>().Configure(wider);
+         Assert.Equal(new Vector2(708, 330), card.sizeDelta);
          StandsStill();
          Assert.DoesNotContain("Overlay", Play.Do("click Primary", "screen"));
 

@@ -22,6 +22,6 @@ namespace MissionMoon.Tests.Game {
       public static string Screen() => Terminal.Execute("screen");
 
       public static T Find<T>(string name) where T : Component =>
-         Object.FindObjectsByType<T>(FindObjectsInactive.Include).FirstOrDefault(c => c.gameObject.name == name);
+         Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault(c => c.gameObject.name == name);
    }
 }

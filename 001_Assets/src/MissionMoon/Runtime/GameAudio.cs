@@ -327,7 +327,7 @@ namespace MissionMoon
         private void BindButtons()
         {
             buttons.RemoveWhere(b => !b);
-            foreach (Button button in Object.FindObjectsByType<Button>(FindObjectsInactive.Include))
+            foreach (Button button in Object.FindObjectsByType<Button>(FindObjectsInactive.Include, FindObjectsSortMode.None))
             {
                 if (buttons.Add(button))
                 {

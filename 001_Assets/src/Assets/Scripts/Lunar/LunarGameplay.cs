@@ -177,7 +177,7 @@ namespace MissionMoon
             // статистику и экран результата фиксированными RaycastTarget=true.
             if (!bubbleCanvas)
             {
-                UnityEngine.Object[] existing = UnityEngine.Object.FindObjectsByType<Canvas>(FindObjectsInactive.Include);
+                UnityEngine.Object[] existing = UnityEngine.Object.FindObjectsByType<Canvas>(FindObjectsInactive.Include, FindObjectsSortMode.None);
                 for (int i = 0; i < existing.Length; i++)
                 {
                     Canvas candidate = (Canvas)existing[i];
