@@ -124,7 +124,7 @@ namespace MissionMoon.Core
             launchRemaining -= launch;
             float targetAcceleration = Grounded ? (Math.Abs(axis) < 0.01f && Tuning.GroundBraking > 0f ? Tuning.GroundBraking : Tuning.Acceleration) : (Math.Abs(axis) < 0.01f ? Tuning.AirBraking : Tuning.AirAcceleration), targetSpeed = Grounded ? Tuning.Speed : Tuning.AirSpeed;
             // Constant launch acceleration during the short startup, gravity for the rest of the step.
-            float fallVelocity = Velocity.Y + launchAcceleration * launch - Tuning.Gravity * gravity * (dt - launch); float vy;
+            float verticalVelocity = Velocity.Y + launchAcceleration * launch - Tuning.Gravity * gravity * (dt - launch);
             // The brake starts at the button release or when the body begins to descend — including the air
             // jump: the velocity is bled at any point during the whole ascent, not only inside the hold window.
             if (Tuning.VariableJump)
@@ -135,21 +135,21 @@ namespace MissionMoon.Core
                 if (Tuning.CappedAscent && hold > 0f)
                 {
                     float straight = Math.Max(0f, hold - launch);
-                    fallVelocity = Scalar.MoveTowards(Velocity.Y + launchAcceleration * launch, Math.Max(Tuning.JumpSpeed, Tuning.RiseSpeed), Tuning.RiseAcceleration * straight) - Tuning.Gravity * gravity * Math.Max(0f, dt - launch - straight);
+                    verticalVelocity = Scalar.MoveTowards(Velocity.Y + launchAcceleration * launch, Math.Max(Tuning.JumpSpeed, Tuning.RiseSpeed), Tuning.RiseAcceleration * straight) - Tuning.Gravity * gravity * Math.Max(0f, dt - launch - straight);
                 }
-                else if (!Tuning.CappedAscent) fallVelocity += (Tuning.Gravity + Tuning.JumpHoldAcceleration) * hold;
+                else if (!Tuning.CappedAscent) verticalVelocity += (Tuning.Gravity + Tuning.JumpHoldAcceleration) * hold;
                 holdRemaining = Math.Max(0f, holdRemaining - dt);
             }
-            if (releaseBraking && launchRemaining <= 0f && fallVelocity > 0f && Position.Y >= jumpBaseY + Tuning.MinimumJumpHeight) fallVelocity = Scalar.MoveTowards(fallVelocity, 0f, Tuning.ReleaseBraking * dt);
+            if (releaseBraking && launchRemaining <= 0f && verticalVelocity > 0f && Position.Y >= jumpBaseY + Tuning.MinimumJumpHeight) verticalVelocity = Scalar.MoveTowards(verticalVelocity, 0f, Tuning.ReleaseBraking * dt);
             float terminal = Tuning.FloatingFlight ? -Math.Max(Tuning.TerminalSpeed, verticalAxis < 0f ? Tuning.VerticalSpeed : 0f) : -(Tuning.TerminalSpeed + (Tuning.FastFallTerminalSpeed - Tuning.TerminalSpeed) * fastFallBlend);
-            if (!Tuning.FloatingFlight && fallVelocity < terminal)
+            if (!Tuning.FloatingFlight && verticalVelocity < terminal)
             {
-                if (Velocity.Y < terminal) fallVelocity = launch > 0f ? fallVelocity : Scalar.MoveTowards(Velocity.Y, terminal, (Tuning.FallRecoveryAcceleration > 0f ? Tuning.FallRecoveryAcceleration : Tuning.Gravity) * dt);
-                else fallVelocity = terminal;
+                if (Velocity.Y < terminal) verticalVelocity = launch > 0f ? verticalVelocity : Scalar.MoveTowards(Velocity.Y, terminal, (Tuning.FallRecoveryAcceleration > 0f ? Tuning.FallRecoveryAcceleration : Tuning.Gravity) * dt);
+                else verticalVelocity = terminal;
             }
             // While sliding down a slanted corner without horizontal input the horizontal velocity is preserved.
             float horizontalVelocity = slidingCorner && Math.Abs(axis) < 0.001f ? Velocity.X : Scalar.MoveTowards(Velocity.X, Math.Abs(axis) < 0.001f ? 0f : smoothedAxis * targetSpeed, targetAcceleration * dt);
-            Velocity = new V2(horizontalVelocity, fallVelocity);
+            Velocity = new V2(horizontalVelocity, verticalVelocity);
             V2 startingPosition = Position;
             float distance = Velocity.X * dt; SweepHit wall = CastMotion(new V2(distance, 0f)); if (wall.Found) { distance *= wall.Fraction; Position += wall.Normal * 0.0001f; Velocity = new V2(0f, Velocity.Y); } Position += new V2(distance, 0f);
             V2 remaining = new V2(0f, Velocity.Y * dt); Grounded = false; slidingCorner = false;

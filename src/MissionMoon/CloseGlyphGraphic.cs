@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using MissionMoon.Core;
 
 namespace MissionMoon
 {

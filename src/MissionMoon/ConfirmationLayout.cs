@@ -56,7 +56,7 @@ namespace MissionMoon
                     vertical * 2 + textHeight + contentGap + buttonHeight);
             }
 
-            float affirmativeWidth = Mathf.Max(1, (panelWidth - side * 2 - buttonGap) * 0.5f);
+            float buttonWidth = Mathf.Max(1, (panelWidth - side * 2 - buttonGap) * 0.5f);
             for (int i = 0; i < 2; i++)
             {
                 RectTransform button = i == 0 ? no : yes;
@@ -64,8 +64,8 @@ namespace MissionMoon
                 button.anchorMin = bottom;
                 button.anchorMax = bottom;
                 button.pivot = new Vector2(0.5f, 0);
-                button.anchoredPosition = new Vector2((i == 0 ? -1 : 1) * (affirmativeWidth + buttonGap) * 0.5f, vertical);
-                button.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, affirmativeWidth);
+                button.anchoredPosition = new Vector2((i == 0 ? -1 : 1) * (buttonWidth + buttonGap) * 0.5f, vertical);
+                button.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, buttonWidth);
                 button.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, buttonHeight);
             }
         }

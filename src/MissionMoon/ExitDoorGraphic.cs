@@ -21,11 +21,6 @@ namespace MissionMoon
             }
         }
 
-        private void Box(VertexHelper vh, float x, float y, float w, float h)
-        {
-            Polygon(vh, new Vector2(x, y), new Vector2(x, y + h), new Vector2(x + w, y + h), new Vector2(x + w, y));
-        }
-
         protected override void OnPopulateMesh(VertexHelper vh)
         {
             vh.Clear();

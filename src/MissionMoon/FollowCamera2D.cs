@@ -124,11 +124,11 @@ namespace MissionMoon
         {
             if (view && view.orthographic)
             {
-                float size = (level && level.movement ? level.movement.radius : 0.46f) + visualPadding;
+                float radius = (level && level.movement ? level.movement.radius : 0.46f) + visualPadding;
                 position.x = CameraFrame.KeepVisible(position.x, point.x,
-                    view.orthographicSize * view.aspect, size, safeViewportMin.x, safeViewportMax.x);
+                    view.orthographicSize * view.aspect, radius, safeViewportMin.x, safeViewportMax.x);
                 position.y = CameraFrame.KeepVisible(position.y, point.y,
-                    view.orthographicSize, size, safeViewportMin.y, safeViewportMax.y);
+                    view.orthographicSize, radius, safeViewportMin.y, safeViewportMax.y);
             }
             position.z = -10;
             return position;

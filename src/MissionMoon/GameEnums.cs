@@ -1,11 +1,3 @@
-using UnityEngine;
-using UnityEngine.UI;
-using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.UI;
-#if UNITY_EDITOR
-using UnityEditor;
-#endif
 namespace MissionMoon
 {
 public enum GameAudioKind { Sound, Music }

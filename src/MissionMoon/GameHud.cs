@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using MissionMoon.Core;
@@ -83,7 +82,7 @@ namespace MissionMoon
         {
             if (!bound || error || session.State == null) return;
             RunState state = session.State;
-            if (hearts) hearts.text = new string('♥', state.Hearts) + new string('♡', 3 - state.Hearts);
+            if (hearts) hearts.text = new string('♥', state.Hearts) + new string('♡', RunState.MaxHearts - state.Hearts);
             if (heartIcons != null)
                 for (int i = 0; i < heartIcons.Length; i++)
                     if (heartIcons[i]) heartIcons[i].sprite = i < state.Hearts ? heartFull : heartEmpty;
@@ -91,21 +90,21 @@ namespace MissionMoon
             parts.text = (state.PartCount + session.DeliveredParts) + " / " + (state.RequiredCount + session.DeliveredParts);
             int s = (int)state.Elapsed; timer.text = (s / 60).ToString("00") + ":" + (s % 60).ToString("00");
             timer.color = new Color(0.98f, 0.94f, 0.84f); if (messagePanel) messagePanel.SetActive(false);
-            int i2 = 0;
+            int iconIndex = 0;
             foreach (Pickup item in session.Items)
                 if (item.kind == PickupKind.Part)
                 {
-                    if (i2 < partIcons.Length && partIcons[i2])
+                    if (iconIndex < partIcons.Length && partIcons[iconIndex])
                     {
                         // Иконки берутся из самих спрайтов деталей.
-                        Image icon = partIcons[i2]; icon.gameObject.SetActive(true);
+                        Image icon = partIcons[iconIndex]; icon.gameObject.SetActive(true);
                         var source = item.GetComponent<SpriteRenderer>();
                         if (source) icon.sprite = source.sprite;
                         icon.color = new Color(1, 1, 1, state.HasPart(item.id) ? 1f : 0.3f);
                     }
-                    i2++;
+                    iconIndex++;
                 }
-            for (; i2 < partIcons.Length; i2++) if (partIcons[i2]) partIcons[i2].gameObject.SetActive(false);
+            for (; iconIndex < partIcons.Length; iconIndex++) if (partIcons[iconIndex]) partIcons[iconIndex].gameObject.SetActive(false);
             if (controls) controls.SetActive(session.CanPlay && ShowTouchControls);
             if (pause) pause.interactable = state.Phase == RunPhase.Playing && !session.MenuConfirmation;
             menu.interactable = !session.MenuConfirmation;

@@ -60,8 +60,7 @@ namespace MissionMoon
             if (!movement) issues.Add("Не назначен профиль движения.");
             if (movement) { if (movement.radius <= 0f || movement.radius + movement.skin >= .49f || movement.speed <= 0f || movement.acceleration <= 0f || movement.minimumJumpHeight <= 0f || movement.gravity <= 0f || movement.terminalSpeed <= 0f || movement.jumpStartTime < 0f || movement.jumpStartTime > .35f) issues.Add("Проверьте параметры движения и прыжка."); }
             SolidGrid space = null; try { space = ReadGrid(); } catch (System.Exception ex) { issues.Add(ex.Message); }
-            V2 unused = default;
-            if (space != null && entrance && movement && !(movement.flatFeet ? GridSweep.TryFitFlat(space, ToCore(entrance.position), movement.radius + movement.skin, movement.sideWallPadding, out unused) : !space.Overlaps(ToCore(entrance.position), movement.radius, .0001f))) issues.Add("Вход пересекает грунт или слишком узок для бокового отступа.");
+            if (space != null && entrance && movement && !(movement.flatFeet ? GridSweep.TryFitFlat(space, ToCore(entrance.position), movement.radius + movement.skin, movement.sideWallPadding, out _) : !space.Overlaps(ToCore(entrance.position), movement.radius, .0001f))) issues.Add("Вход пересекает грунт или слишком узок для бокового отступа.");
             if (space != null && entrance && !space.IsPlayable(ToCore(entrance.position))) issues.Add("Вход находится за игровой областью Ground Area.");
             if (entrance && movement)
             {

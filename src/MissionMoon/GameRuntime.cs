@@ -226,7 +226,7 @@ namespace MissionMoon
             State.Phase == RunPhase.Running && !CanPlay && !MenuConfirmation
             && !SettingsOpen && !DialogueOpen;
         public bool Invulnerable => protection > 0f;
-        public System.Collections.Generic.IReadOnlyList<Pickup> Items => items;
+        public IReadOnlyList<Pickup> Items => items;
         public bool IsReplay { get; private set; }
         public int DeliveredParts
         {
@@ -243,7 +243,7 @@ namespace MissionMoon
         {
             IsReplay = GameSaveStore.Completed(level.LevelId);
             int crystalTotal = 0;
-            var parts = new System.Collections.Generic.List<string>();
+            var parts = new List<string>();
             foreach (var item in items)
             {
                 var exists = item.kind == PickupKind.Crystal || !IsReplay;
@@ -565,7 +565,7 @@ namespace MissionMoon
     {
         [Tooltip("Только Unity Editor. Каждый Play начинает новый временный профиль.")]
         public bool enabledInEditor = false;
-        [Range(0, 4)] public int shipRepairStage;
+        [Range(0, ShipRepairRules.Stages)] public int shipRepairStage;
         [Tooltip("Считать все уровни до выбранного включительно пройденными на золото.")]
         public bool simulateThroughLevel;
         public LevelData lastCompletedLevel;

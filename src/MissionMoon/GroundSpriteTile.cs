@@ -15,7 +15,7 @@ public sealed class GroundSpriteTile : TileBase {
     static int PositiveMod(int n,int d)=>(n%d+d)%d;
     // Цвет точки атласа: канал R -> маска (ряд), G/B -> фрагмент 8×8.
     public Color PatternColor(int mask,int pattern)=>connectedSprites!=null&&connectedSprites.Length==1024&&connectedSprites[mask*64+pattern]
-        ?new Color((mask+.5f)/16,(pattern%8+.5f)/8,(pattern/8+.5f)/8,1)
+        ?new Color((mask+.5f)/16,(pattern%PatternSide+.5f)/PatternSide,(pattern/PatternSide+.5f)/PatternSide,1)
         :Color.white;
     // [Море Мечты] maskUp*1+maskRight*2+maskDown*4+maskLeft*8.
     [Header("Море Мечты: соединения и непрерывный рисунок")]

@@ -17,12 +17,12 @@ public sealed class HomeMenuIconGraphic : MaskableGraphic {
         v.Clear();var rect=GetPixelAdjustedRect();Color c=color;
         if(film){
             Rect(v,.02f,.03f,.96f,.94f,c);
-            Color r=new Color(.99f,.84f,.49f);
-            for(int i=0;i<3;i++){Rect(v,.08f,.13f+i*.28f,.09f,.14f,r);Rect(v,.83f,.13f+i*.28f,.09f,.14f,r);}
+            Color accent=new Color(.99f,.84f,.49f);
+            for(int i=0;i<3;i++){Rect(v,.08f,.13f+i*.28f,.09f,.14f,accent);Rect(v,.83f,.13f+i*.28f,.09f,.14f,accent);}
             int p=v.currentVertCount;
-            v.AddVert(new Vector2(rect.xMin+rect.width*.38f,rect.yMin+rect.height*.2f),r,Vector2.zero);
-            v.AddVert(new Vector2(rect.xMin+rect.width*.38f,rect.yMin+rect.height*.8f),r,Vector2.zero);
-            v.AddVert(new Vector2(rect.xMin+rect.width*.72f,rect.yMin+rect.height*.5f),r,Vector2.zero);v.AddTriangle(p,p+1,p+2);return;
+            v.AddVert(new Vector2(rect.xMin+rect.width*.38f,rect.yMin+rect.height*.2f),accent,Vector2.zero);
+            v.AddVert(new Vector2(rect.xMin+rect.width*.38f,rect.yMin+rect.height*.8f),accent,Vector2.zero);
+            v.AddVert(new Vector2(rect.xMin+rect.width*.72f,rect.yMin+rect.height*.5f),accent,Vector2.zero);v.AddTriangle(p,p+1,p+2);return;
         }
         v.AddVert(new Vector2(rect.xMin+rect.width*.18f,rect.yMin),c,Vector2.zero);
         v.AddVert(new Vector2(rect.xMin+rect.width*.18f,rect.yMax),c,Vector2.zero);
@@ -38,8 +38,8 @@ public sealed class HomeMenuView : MonoBehaviour {
     void OnDisable(){GameText.LanguageChanged-=Refresh;}
     public void Refresh(){
         if(!menu||!menu.content||!journeySubtitle)return;
-        int w=WorldMapProgress.LastWorld(menu.content);var world=menu.content.worlds[w];
-        journeySubtitle.text=world.LocalizedTitle+" · "+GameText.T("menu.level","Уровень")+" "+(w+1)+"–"+WorldMapProgress.Stop(world);
+        int worldIndex=WorldMapProgress.LastWorld(menu.content);var world=menu.content.worlds[worldIndex];
+        journeySubtitle.text=world.LocalizedTitle+" · "+GameText.T("menu.level","Уровень")+" "+(worldIndex+1)+"–"+WorldMapProgress.Stop(world);
         RefreshNavigation();
     }
     public void RefreshNavigation(){

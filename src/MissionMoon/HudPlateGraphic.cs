@@ -28,7 +28,7 @@ public sealed class HudPlateGraphic : MaskableGraphic {
     }
     void Fill(VertexHelper vh,List<Vector2> points,Rect r,Color bottom,Color top){
         int start=vh.currentVertCount;
-        foreach(var point in points)vh.AddVert(point,(Color)(Color.Lerp(bottom,top,Mathf.InverseLerp(r.yMin,r.yMax,point.y))*color),Vector2.zero);
+        foreach(var point in points)vh.AddVert(point,Color.Lerp(bottom,top,Mathf.InverseLerp(r.yMin,r.yMax,point.y))*color,Vector2.zero);
         for(int i=1;i<points.Count-1;i++)vh.AddTriangle(start,start+i,start+i+1);
     }
     protected override void OnPopulateMesh(VertexHelper vh) {

@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace MissionMoon
@@ -59,9 +57,9 @@ namespace MissionMoon
             {
                 Vector2 previous = (p[i] - p[(i + p.Length - 1) % p.Length]).normalized;
                 Vector2 next = (p[(i + 1) % p.Length] - p[i]).normalized;
-                Vector2 outside = new Vector2(previous.y, -previous.x);
-                Vector2 outside2 = new Vector2(next.y, -next.x);
-                result[i] = p[i] + (outside + outside2) * (distance / Mathf.Max(0.01f, 1f + Vector2.Dot(outside, outside2)));
+                Vector2 previousOutside = new Vector2(previous.y, -previous.x);
+                Vector2 nextOutside = new Vector2(next.y, -next.x);
+                result[i] = p[i] + (previousOutside + nextOutside) * (distance / Mathf.Max(0.01f, 1f + Vector2.Dot(previousOutside, nextOutside)));
             }
             return result;
         }

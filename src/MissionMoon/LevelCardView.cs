@@ -1,7 +1,5 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using MissionMoon.Core;
 
 namespace MissionMoon
 {

@@ -53,7 +53,7 @@ namespace MissionMoon
 
         void OnValidate()
         {
-            if (string.IsNullOrEmpty(levelId)) levelId = System.Guid.NewGuid().ToString("N");
+            if (string.IsNullOrEmpty(levelId)) levelId = Guid.NewGuid().ToString("N");
         }
 
         public List<string> ValidateData(bool requirePlayable = true)

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 
 namespace MissionMoon
@@ -106,8 +105,8 @@ namespace MissionMoon
             }
 
             if (!Application.isPlaying && session && session.hero) session.hero.transform.position = level.entrance.position;
-            foreach (var bounds in FindObjectsByType<LunarSpace>(FindObjectsSortMode.None))
-                if (bounds.gameObject.scene == gameObject.scene) bounds.Configure(data);
+            foreach (var sky in FindObjectsByType<LunarSpace>(FindObjectsSortMode.None))
+                if (sky.gameObject.scene == gameObject.scene) sky.Configure(data);
             Physics2D.SyncTransforms();
         }
     }

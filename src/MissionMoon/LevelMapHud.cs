@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MissionMoon.Core;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace MissionMoon
@@ -235,31 +234,31 @@ namespace MissionMoon
                 float s;
                 if (fullCard && fullLegend)
                 {
-                    float width = 38, height = 42;
+                    float legendWidth = 38, legendHeight = 42;
                     foreach (var item in legendItems)
                     {
                         var text = item.GetComponent<Text>();
                         float itemWidth = text ? text.preferredWidth : item.rect.width, itemHeight = text ? text.preferredHeight : item.rect.height;
-                        width = Mathf.Max(width, item.anchoredPosition.x + itemWidth);
-                        height = Mathf.Max(height, -item.anchoredPosition.y + itemHeight);
+                        legendWidth = Mathf.Max(legendWidth, item.anchoredPosition.x + itemWidth);
+                        legendHeight = Mathf.Max(legendHeight, -item.anchoredPosition.y + itemHeight);
                     }
                     var padding = fullCard.GetComponent<ModalPadding>();
                     Vector2 cardSize = padding ? padding.OriginalSize : fullCard.rect.size, content = padding ? padding.ContentOffset : Vector2.zero;
                     const float header = 100, pad = 44, legendGap = 64;
                     float viewportWidth = cardSize.x, viewportHeight = cardSize.y - header - pad;
-                    s = MapProjection.Fit(span, Mathf.Max(1, viewportWidth - 112 - legendGap - width), Mathf.Max(1, viewportHeight - 32), ccw);
+                    s = MapProjection.Fit(span, Mathf.Max(1, viewportWidth - 112 - legendGap - legendWidth), Mathf.Max(1, viewportHeight - 32), ccw);
                     // Shape-only padding: 16 px around the centred projected AABB.
-                    float aabbWidth = Mathf.Abs(Mathf.Cos(ccw)), aabbHeight = Mathf.Abs(Mathf.Sin(ccw));
-                    float innerWidth = span.X * aabbWidth + span.Y * aabbHeight, innerHeight = span.X * aabbHeight + span.Y * aabbWidth;
+                    float absCos = Mathf.Abs(Mathf.Cos(ccw)), absSin = Mathf.Abs(Mathf.Sin(ccw));
+                    float innerWidth = span.X * absCos + span.Y * absSin, innerHeight = span.X * absSin + span.Y * absCos;
                     const float mapPadding = 16;
                     float mapWidth = innerWidth * s + 2 * mapPadding, mapHeight = innerHeight * s + 2 * mapPadding;
-                    float left = (viewportWidth - innerWidth * s - legendGap - width) * .5f;
+                    float left = (viewportWidth - innerWidth * s - legendGap - legendWidth) * .5f;
                     full.Root.pivot = full.Root.anchorMin = full.Root.anchorMax = new Vector2(0, 1);
                     full.Root.sizeDelta = new Vector2(mapWidth, mapHeight);
                     full.Root.anchoredPosition = new Vector2(left - mapPadding + content.x, -header - (viewportHeight - innerHeight * s - 2 * mapPadding) * .5f - content.y);
                     fullLegend.pivot = fullLegend.anchorMin = fullLegend.anchorMax = new Vector2(0, 1);
-                    fullLegend.anchoredPosition = new Vector2(left + innerWidth * s + legendGap + content.x, -header - (viewportHeight - height) * .5f - content.y);
-                    FullSideMargins = new Vector2(left, viewportWidth - left - innerWidth * s - legendGap - width);
+                    fullLegend.anchoredPosition = new Vector2(left + innerWidth * s + legendGap + content.x, -header - (viewportHeight - legendHeight) * .5f - content.y);
+                    FullSideMargins = new Vector2(left, viewportWidth - left - innerWidth * s - legendGap - legendWidth);
                 } else
                 {
                     var r = full.Root.rect;
@@ -272,8 +271,8 @@ namespace MissionMoon
             else
             {
                 var hero = Local(session.hero.transform.position);
-                var level = session.level.data ? session.level.data.mazeSettings : null;
-                var span = settings.GetSpan(level);
+                var maze = session.level.data ? session.level.data.mazeSettings : null;
+                var span = settings.GetSpan(maze);
                 var r = mini.Root.rect;
                 // The view area's furthest circle is the unscaled map's inscribed radius.
                 float s = Mathf.Min(r.width / span.x, r.height / span.y);
@@ -309,9 +308,9 @@ namespace MissionMoon
                 if (i < used) s.color = settings.wallColor;
                 if (i < used) s.Configure(lines, frame, width, i * 12000, Mathf.Min(12000, lines.Count - i * 12000));
             }
-            var level = session.level.data ? session.level.data.mazeSettings : null;
-            float dense = level != null ? Mathf.Min(level.cellWidth, level.cellHeight) : 3;
-            float size = Mathf.Min(markerSize, frame.Scale * Mathf.Max(1, dense) * .55f);
+            var maze = session.level.data ? session.level.data.mazeSettings : null;
+            float cellSize = maze != null ? Mathf.Min(maze.cellWidth, maze.cellHeight) : 3;
+            float size = Mathf.Min(markerSize, frame.Scale * Mathf.Max(1, cellSize) * .55f);
             drawing.Marks.Configure(markers, frame, Mathf.Max(2, size));
         }
     }

@@ -45,8 +45,8 @@ namespace MissionMoon
         void Update()
         {
             if (!warning) return;
-            bool vertical = motor && motor.Model != null && motor.session && motor.session.CanPlay;
-            if (!vertical)
+            bool playing = motor && motor.Model != null && motor.session && motor.session.CanPlay;
+            if (!playing)
             {
                 warning.text = "";
                 Intensity = 0;

@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.InputSystem;
-using MissionMoon.Core;
 
 namespace MissionMoon
 {
@@ -177,10 +174,10 @@ namespace MissionMoon
             // статистику и экран результата фиксированными RaycastTarget=true.
             if (!bubbleCanvas)
             {
-                UnityEngine.Object[] existing = UnityEngine.Object.FindObjectsByType<Canvas>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+                Canvas[] existing = FindObjectsByType<Canvas>(FindObjectsInactive.Include, FindObjectsSortMode.None);
                 for (int i = 0; i < existing.Length; i++)
                 {
-                    Canvas candidate = (Canvas)existing[i];
+                    Canvas candidate = existing[i];
                     if (candidate.gameObject.scene == gameObject.scene && candidate.name == "RabbitSpeechCanvas")
                     {
                         bubbleCanvas = candidate;

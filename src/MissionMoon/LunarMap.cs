@@ -81,8 +81,8 @@ namespace MissionMoon
         public MapMarkKind Kind;
         public PartVariant Element;
         public bool OnSurface;
-        public MapMark(V2 p, MapMarkKind kind, PartVariant element = PartVariant.Engine, bool onSurface = false)
-        { Position = p; Kind = kind; Element = element; OnSurface = onSurface; }
+        public MapMark(V2 position, MapMarkKind kind, PartVariant element = PartVariant.Engine, bool onSurface = false)
+        { Position = position; Kind = kind; Element = element; OnSurface = onSurface; }
     }
 
     public sealed class MapMarkerGraphic : MonoBehaviour

@@ -146,9 +146,9 @@ namespace MissionMoon
             settingsButton = FindHomeButton("MenuButtons/Settings", settingsButton);
         }
 
-        private Button FindHomeButton(string path, Button fallback)
+        private Button FindHomeButton(string childPath, Button fallback)
         {
-            Transform t = home.transform.Find(path);
+            Transform t = home.transform.Find(childPath);
             Button found = t != null ? t.GetComponent<Button>() : null;
             return found != null ? found : fallback;
         }
@@ -173,18 +173,15 @@ namespace MissionMoon
                         else if (sound == null) sound = b;
                     }
                 }
-                Button[] all = settings.GetComponentsInChildren<Button>(true);
-                foreach (Button b in all)
+                foreach (Button b in settings.GetComponentsInChildren<Button>(true))
                 {
                     if (sound == null && b.name == "SpeakerToggle") sound = b;
                     if (music == null && b.name == "MusicToggle") music = b;
                 }
             }
-            GameObject[] scene = gameObject.scene.GetRootGameObjects();
-            foreach (GameObject root in scene)
+            foreach (GameObject root in gameObject.scene.GetRootGameObjects())
             {
-                Button[] buttons = root.GetComponentsInChildren<Button>(true);
-                foreach (Button b in buttons)
+                foreach (Button b in root.GetComponentsInChildren<Button>(true))
                     if (b.onClick == null) b.onClick = new Button.ButtonClickedEvent();
             }
             if (sound == null || music == null)
@@ -214,19 +211,19 @@ namespace MissionMoon
             if (wallet != null) wallet.text = "Кристаллы: " + PlayerProfileStore.Read().crystals;
             if (totalParts != null) totalParts.text = ShipRepairProgress.Parts.ToString();
             if (content == null) return;
-            int[] stars = new int[3];
+            int[] starCounts = new int[3];
             HashSet<string> counted = new HashSet<string>();
-            foreach (WorldData world in content.worlds)
+            foreach (WorldData worldData in content.worlds)
             {
-                if (world == null || world.levels == null || world.levels.levels == null) continue;
-                foreach (LevelData level in world.levels.levels)
+                if (worldData == null || worldData.levels == null || worldData.levels.levels == null) continue;
+                foreach (LevelData level in worldData.levels.levels)
                 {
                     if (level == null || !counted.Add(level.levelId)) continue;
                     int collected = GameSaveStore.StarFlags(level.levelId);
-                    for (int rank = 0; rank < 3; rank++) if (collected == rank + 1) stars[rank]++;
+                    for (int rank = 0; rank < 3; rank++) if (collected == rank + 1) starCounts[rank]++;
                 }
             }
-            for (int rank = 0; rank < starTotals.Length && rank < 3; rank++) if (starTotals[rank] != null) starTotals[rank].text = stars[rank].ToString();
+            for (int rank = 0; rank < starTotals.Length && rank < 3; rank++) if (starTotals[rank] != null) starTotals[rank].text = starCounts[rank].ToString();
         }
 
         public void ShowHome()
@@ -354,9 +351,7 @@ namespace MissionMoon
         private void Play()
         {
             if (!Catalog || !Catalog.IsUnlocked(selectedLevel)) return;
-            LevelData selected = Catalog.Get(selectedLevel);
-            LevelCatalog catalog = Catalog;
-            GameNavigation.Play(selected, catalog);
+            GameNavigation.Play(Catalog.Get(selectedLevel), Catalog);
         }
 
         private void ShowNotes()

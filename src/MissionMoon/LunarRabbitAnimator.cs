@@ -86,16 +86,16 @@ namespace MissionMoon
                 animator.ResetTrigger(Jump); animator.SetTrigger(Respawn);
             }
             bool playing = motor.session && motor.session.CanPlay;
-            var art = motor.level ? motor.level.movement : null;
-            animator.speed = playing ? (art ? (rabbit.Grounded ? art.groundAnimationSpeed : art.airAnimationSpeed) : 1) : 0;
+            var movement = motor.level ? motor.level.movement : null;
+            animator.speed = playing ? (movement ? (rabbit.Grounded ? movement.groundAnimationSpeed : movement.airAnimationSpeed) : 1) : 0;
             if (!playing) return;
-            float reference = art ? Mathf.Abs(rabbit.Velocity.X) / Mathf.Max(0.1f, art.speed) : 1;
-            float tempo = art && art.lunarRun ? art.runAnimationRate * Mathf.Clamp(reference, Mathf.Clamp(art.runMinimumTempo, 0.5f, 1), 1.3f) : 1;
-            if (art && art.lunarRun && art.moonGait && rabbit.Grounded)
+            float speedRatio = movement ? Mathf.Abs(rabbit.Velocity.X) / Mathf.Max(0.1f, movement.speed) : 1;
+            float tempo = movement && movement.lunarRun ? movement.runAnimationRate * Mathf.Clamp(speedRatio, Mathf.Clamp(movement.runMinimumTempo, 0.5f, 1), 1.3f) : 1;
+            if (movement && movement.lunarRun && movement.moonGait && rabbit.Grounded)
             {
                 var state = animator.GetCurrentAnimatorStateInfo(0);
-                float phase = state.shortNameHash == RunName ? Mathf.Repeat(state.normalizedTime + art.runPhaseOffset, 1) : 0;
-                tempo = Mathf.Max(0.5f, tempo * art.EvaluateMoonTempo(phase));
+                float phase = state.shortNameHash == RunName ? Mathf.Repeat(state.normalizedTime + movement.runPhaseOffset, 1) : 0;
+                tempo = Mathf.Max(0.5f, tempo * movement.EvaluateMoonTempo(phase));
             }
             animator.SetFloat(RunTempo, tempo);
             float horizontal = Mathf.Abs(rabbit.Velocity.X);

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace MissionMoon
@@ -36,7 +35,7 @@ namespace MissionMoon
         public SpriteRenderer background;
         [Tooltip("Общие параметры неба для меню, карты и уровней. При назначении заменяет локальные настройки звёзд.")]
         public LunarSkySettings skySettings;
-        /// <summary>The area sky/ground/map gate currently supplied by the selected level.</summary>
+        /// <summary>The area sky/ground/map art currently supplied by the selected level.</summary>
         [Header("Оформление текущего мира")]
         [Tooltip("При загрузке уровня выбирается автоматически из его кисти грунта.")]
         public LunarWorldArt appearance;

@@ -20,9 +20,8 @@ namespace MissionMoon
             // A smoothstep on the vertical axis makes the path leave and
             // reach each node horizontally; a sine term adds a gentle wave.
             float smooth = t * t * (3f - 2f * t);
-            Vector2 point = new Vector2(Mathf.Lerp(a.x, b.x, t), Mathf.Lerp(a.y, b.y, smooth) +
+            return new Vector2(Mathf.Lerp(a.x, b.x, t), Mathf.Lerp(a.y, b.y, smooth) +
                 Mathf.Sin(t * Mathf.PI) * Mathf.Sin(t * Mathf.PI * 2f) * 42f);
-            return point;
         }
 
         static void Oval(VertexHelper vh, Vector2 p, Vector2 size, Color tint, Vector2 tangent)

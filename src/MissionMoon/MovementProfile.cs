@@ -1,5 +1,5 @@
 using UnityEngine;
-using Movement=MissionMoon.Core.FloorTuning;
+using MissionMoon.Core;
 
 namespace MissionMoon
 {
@@ -83,13 +83,13 @@ namespace MissionMoon
             var restored=1-Mathf.SmoothStep(0,1,Mathf.InverseLerp(.6f,.78f,phase));
             return Mathf.Lerp(Mathf.Clamp(moonContactTempo,1,2),Mathf.Clamp(moonAirTempo,.5f,1),flight*restored);
         }
-        public Movement MakeTuning()
+        public FloorTuning MakeTuning()
         {
-            var result=new Movement();
+            var result=new FloorTuning();
             ApplyTo(result);
             return result;
         }
-        public void ApplyTo(Movement tuning)
+        public void ApplyTo(FloorTuning tuning)
         {
             float initialGravity=Mathf.Max(.1f,gravity),startTime=Mathf.Clamp(jumpStartTime,.02f,.5f);
             float minimumHeight=Mathf.Max(.1f,minimumJumpHeight),maximumHeight=Mathf.Max(minimumHeight,maximumJumpHeight);

@@ -15,7 +15,6 @@ namespace MissionMoon
         public bool FastFall=>false;
         readonly HashSet<int> left=new HashSet<int>();
         readonly HashSet<int> right=new HashSet<int>();
-        readonly HashSet<int> down=new HashSet<int>();
         readonly HashSet<int> jumpPointers=new HashSet<int>();
         bool jump;
 
@@ -92,7 +91,7 @@ namespace MissionMoon
 
         public void ClearActions(){jump=false;JumpHeld=false;jumpPointers.Clear();}
 
-        public void Clear(){left.Clear();right.Clear();down.Clear();Axis=0;VerticalAxis=0;ClearActions();}
+        public void Clear(){left.Clear();right.Clear();Axis=0;VerticalAxis=0;ClearActions();}
         void OnDisable(){Clear();}
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Core=MissionMoon.Core;
 
 namespace MissionMoon
 {

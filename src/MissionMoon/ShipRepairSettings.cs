@@ -1,4 +1,5 @@
 using UnityEngine;
+using MissionMoon.Core;
 
 namespace MissionMoon
 {
@@ -22,7 +23,7 @@ namespace MissionMoon
 
         void OnValidate()
         {
-            if (stageCosts == null || stageCosts.Length != 4) stageCosts = new[] { 10, 15, 25, 25 };
+            if (stageCosts == null || stageCosts.Length != ShipRepairRules.Stages) stageCosts = new[] { 10, 15, 25, 25 };
             totalParts = 0;
             for (int a = 0; a < stageCosts.Length; a++)
             {

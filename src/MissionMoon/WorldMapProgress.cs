@@ -1,4 +1,3 @@
-using UnityEngine;
 namespace MissionMoon
 {
     public static class WorldMapProgress

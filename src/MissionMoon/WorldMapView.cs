@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 namespace MissionMoon
@@ -45,19 +44,19 @@ public sealed class WorldMapView : MonoBehaviour
 
         int stop = WorldMapProgress.Stop(world);
         Vector2[] positions = new Vector2[count];
-        bool[] paths = new bool[count];
+        bool[] completed = new bool[count];
 
         for (int i = 0; i < count; i++)
         {
             positions[i] = Position(world, i);
-            paths[i] = levels.IsCompleted(i + 1);
+            completed[i] = levels.IsCompleted(i + 1);
         }
 
         float width = Mathf.Max(pan.fullWidth, count == 0 ? pan.fullWidth : positions[count - 1].x + 150f);
         pan.content.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
         terrain.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
         route.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
-        GroundSpriteTile firstBrush = levels.Get(1) && levels.Get(1).groundBrush is GroundSpriteTile ? (GroundSpriteTile)levels.Get(1).groundBrush : null;
+        GroundSpriteTile firstBrush = levels.Get(1) ? levels.Get(1).groundBrush as GroundSpriteTile : null;
         var shared = firstBrush ? firstBrush.appearance : null;
 
         if (earth && shared)
@@ -90,15 +89,15 @@ public sealed class WorldMapView : MonoBehaviour
 
         terrain.material = null;
         terrain.SetTerrain(world.mapTerrain, shared ? shared.landscapeTint : world.mapTint);
-        route.Show(positions, paths);
+        route.Show(positions, completed);
         pan.nodePositions = positions;
 
         for (int i = 0; i < nodes.Length; i++)
         {
-            bool enabled = i < count && levels.Get(i + 1);
-            nodes[i].gameObject.SetActive(enabled);
+            bool shown = i < count && levels.Get(i + 1);
+            nodes[i].gameObject.SetActive(shown);
 
-            if (enabled)
+            if (shown)
             {
                 ((RectTransform)nodes[i].transform).anchoredPosition = positions[i];
                 if (shared && shared.mapPad) nodes[i].pad.sprite = shared.mapPad;
