@@ -89,9 +89,8 @@ namespace MissionMoon.Core
             Max = new V2(maximumX, maximumY);
 
             SortedDictionary<long, List<MapSegment>> horizontals = new SortedDictionary<long, List<MapSegment>>(), verticals = new SortedDictionary<long, List<MapSegment>>();
-            foreach (MapSegment edge in boundary.Values)
+            foreach (MapSegment e in boundary.Values)
             {
-                MapSegment e = edge;
                 if (Math.Abs(e.A.Y - e.B.Y) < 1e-6f) Group(horizontals, (long)Math.Round(e.A.Y * 1000000f), e);
                 else if (Math.Abs(e.A.X - e.B.X) < 1e-6f) Group(verticals, (long)Math.Round(e.A.X * 1000000f), e);
                 else Lines.Add(e);
@@ -133,9 +132,8 @@ namespace MissionMoon.Core
             foreach (KeyValuePair<long, List<MapSegment>> entry in groups)
             {
                 List<V2> intervals = new List<V2>();
-                foreach (MapSegment line in entry.Value)
+                foreach (MapSegment s in entry.Value)
                 {
-                    MapSegment s = line;
                     float a = horizontal ? s.A.X : s.A.Y, b = horizontal ? s.B.X : s.B.Y;
                     intervals.Add(new V2(Math.Min(a, b), Math.Max(a, b)));
                 }
