@@ -142,7 +142,7 @@ namespace MissionMoon.Core
             }
             if (releaseBraking && launchRemaining <= 0f && verticalVelocity > 0f && Position.Y >= jumpBaseY + Tuning.MinimumJumpHeight) verticalVelocity = Scalar.MoveTowards(verticalVelocity, 0f, Tuning.ReleaseBraking * dt);
             float terminal = Tuning.FloatingFlight ? -Math.Max(Tuning.TerminalSpeed, verticalAxis < 0f ? Tuning.VerticalSpeed : 0f) : -(Tuning.TerminalSpeed + (Tuning.FastFallTerminalSpeed - Tuning.TerminalSpeed) * fastFallBlend);
-            if (!Tuning.FloatingFlight && verticalVelocity < terminal)
+            if (verticalVelocity < terminal)
             {
                 if (Velocity.Y < terminal) verticalVelocity = launch > 0f ? verticalVelocity : Scalar.MoveTowards(Velocity.Y, terminal, (Tuning.FallRecoveryAcceleration > 0f ? Tuning.FallRecoveryAcceleration : Tuning.Gravity) * dt);
                 else verticalVelocity = terminal;

@@ -71,6 +71,12 @@ namespace MissionMoon.Tests.Core {
          var tuning = physics.Tuning;
          Assert.InRange(top - groundY, 0.95f * tuning.JumpSpeed * tuning.JumpSpeed / (2 * tuning.Gravity), 1.02f * tuning.JumpSpeed * tuning.JumpSpeed / (2 * tuning.Gravity));
          Assert.InRange(airborne, 80, 110);
+
+         // A long fall keeps to the terminal speed, in the flight mode too.
+         var flight = OnFloor(Floor(-5, 5), 0.5f, new FloorTuning { FloatingFlight = true });
+         flight.Teleport(new V2(0.5f, 100));
+         Run(flight, 2, 0);
+         Assert.Equal(-flight.Tuning.TerminalSpeed, flight.Velocity.Y, 3);
       }
 
       [Fact]
