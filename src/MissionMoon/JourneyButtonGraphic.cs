@@ -16,7 +16,7 @@ namespace MissionMoon
         public Color goldBottom = new Color(0.85f, 0.64f, 0.29f);
         public float tabWidth = 135f;
 
-        public Vector2[] Outline => RoundRect(GetPixelAdjustedRect(), 26f);
+        public Vector2[] Outline => RoundRect(GetPixelAdjustedRect(), cornerRadius);
 
         Vector2[] RoundRect(Rect r, float radius)
         {
@@ -106,7 +106,7 @@ namespace MissionMoon
             // The gold tab reuses the outline's right-hand corners.
             float split = r.xMax - tabWidth;
             var goldPoints = new List<Vector2> { new Vector2(split, r.yMax) };
-            foreach (var p in outline) if (p.x >= r.xMax - 26f) goldPoints.Add(p);
+            foreach (var p in outline) if (p.x >= r.xMax - cornerRadius) goldPoints.Add(p);
             goldPoints.Add(new Vector2(split, r.yMin));
             Surface(vh, goldPoints.ToArray(), goldBottom, goldTop, new Color(0.82f, 0.64f, 0.32f, 0.80f), new Color(1.00f, 0.95f, 0.76f, 0.80f));
         }

@@ -261,7 +261,7 @@ namespace MissionMoon.Tests.Game {
       [Fact]
       public void Tutorial_SaysItsFiveLinesInTurn_AndOtherLevelsTellFactsNowAndThen() {
          Play.Start();
-         Enter(0, 1);
+         GameSession session = Enter(0, 1);
          var said = new List<string> { Bubble() };
          Play.Do("down d", "wait 0.5");
          said.Add(Bubble());
@@ -276,6 +276,12 @@ namespace MissionMoon.Tests.Game {
             "Удерживай пробел, чтобы перепрыгнуть стену. Затем отпусти.", "Отлично! Теперь забери деталь рядом.",
             "Здесь мы собрали все детали!" }, said);
          Assert.Contains("RabbitSpeechBubble/Text: Здесь мы собрали все детали!", Play.Screen());
+
+         // On a replay the part is already delivered: once on the wall, he is sent to the portal.
+         Teleport(session, 21.5f, 8.5f);
+         Play.Do("click Replay");
+         Play.Do(ToTheWall.Concat(OntoTheWall).ToArray());
+         Assert.Equal("Деталь уже найдена — портал открыт! Поднимись справа и иди к порталу.", Bubble());
 
          Enter(0, 2);
          Assert.Equal("", Bubble());

@@ -78,6 +78,8 @@ namespace MissionMoon.Tests.Game {
 
          // The status panel reaches under the minimap by its underlap.
          Assert.Equal(-260 - 40, Bounds(Mesh(Make<HudStatusPanelGraphic>(canvas, 520, 120, g => g.underlap = 40))).xMin, 3);
+         // The map button's outline rounds its corners by its corner radius.
+         Assert.Equal(210 - 40, Make<JourneyButtonGraphic>(canvas, 420, 110, g => g.cornerRadius = 40).Outline[0].x, 3);
 
          // Every button style stays inside its rect; the action style has one soft rim where the others have a frame.
          var buttons = new[] { Make<SoftButtonGraphic>(canvas, 320, 96), Make<SoftButtonGraphic>(canvas, 320, 96, g => g.lilac = true),
